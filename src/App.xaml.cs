@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TaskViewer
+{
+    public partial class App : Application
+    {
+    }
+}
