@@ -277,7 +277,7 @@ namespace TaskViewer
         {
             // TickCount64 does not wrap, and hours are not capped at 24, so 100 hours shows as
             // "100:00:00".
-            var seconds = (long)(Environment.TickCount64 / 1000L);
+            var seconds = Environment.TickCount64 / 1000;
             var hours = seconds / 3600;
             var minutes = (seconds % 3600) / 60;
             var remainingSeconds = seconds % 60;
