@@ -304,7 +304,7 @@ namespace TaskViewer
             }
         }
 
-        private void ShutdownProcessMenuItem_Click(object sender, RoutedEventArgs e)
+        private void EndProcessMenuItem_Click(object sender, RoutedEventArgs e)
         {
             if (ProcessListView.SelectedItem is not FileEntryRow row) return;
             if (MessageBox.Show("Do you want to terminate " + row.Product + "?\r\nPossible the system become instable or out of control.", "Task Viewer", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
