@@ -56,7 +56,7 @@ namespace TaskViewer
             _sortProperties = new Dictionary<GridViewColumn, string>();
             // Starts at 1 so the icon column gets no sort key; ColumnHeader_Click ignores any
             // column missing from this dictionary.
-            for (var i = 1; i < 9; i++)
+            for (var i = 1; i < _processColumns.Length; i++)
             {
                 _sortProperties[_processColumns[i]] = sortProperties[i];
                 if (_moduleColumns[i] != null) _sortProperties[_moduleColumns[i]] = sortProperties[i];
@@ -69,7 +69,7 @@ namespace TaskViewer
             // Must run after ItemsSource is set, because SortBy reads the default view of
             // ItemsSource.
             SortBy(ProcessListView, ProcessFileNameColumn, ListSortDirection.Ascending);
-            for (var i = 0; i < 9; i++)
+            for (var i = 0; i < _processColumns.Length; i++)
             {
                 // A saved width of 0 means nothing was saved yet, so the XAML width is recorded
                 // instead.
@@ -108,7 +108,7 @@ namespace TaskViewer
         /// </summary>
         private void ApplyColumnSettings()
         {
-            for (var i = 0; i < 9; i++)
+            for (var i = 0; i < _processColumns.Length; i++)
             {
                 if (i == PathColumnIndex) continue;
                 if (_processColumns[i].Width > 0) _registry.ColumnWidths[i] = (int)_processColumns[i].Width;
@@ -117,7 +117,7 @@ namespace TaskViewer
                 // columns.
                 if (_moduleColumns[i] != null) _moduleColumns[i].Width = _processColumns[i].Width;
             }
-            for (var i = 0; i < 9; i++) _columnMenuItems[i].IsChecked = _registry.ColumnVisible[i];
+            for (var i = 0; i < _columnMenuItems.Length; i++) _columnMenuItems[i].IsChecked = _registry.ColumnVisible[i];
             AutoSizePathColumn();
         }
 
@@ -503,7 +503,7 @@ namespace TaskViewer
         {
             _updateTimer.Stop();
             // Hidden columns have width 0 and are skipped, so their last visible width is kept.
-            for (var i = 0; i < 9; i++) if (_processColumns[i].Width > 0) _registry.ColumnWidths[i] = (int)_processColumns[i].Width;
+            for (var i = 0; i < _processColumns.Length; i++) if (_processColumns[i].Width > 0) _registry.ColumnWidths[i] = (int)_processColumns[i].Width;
             _registry.SaveWindowPosition(this);
             // The registry object is disposed here, so nothing may use _registry after the window
             // closes.
